@@ -42,20 +42,20 @@ namespace Solribex.Discovery.UdpIPv4
                 .RefCount(3);
 
             multicastSentStream = sessions
-                .Where(s => s.VolatileConfiguration.MulticastAnnounce.IsEnabled)
                 .RepeatPeriodically(s => s.VolatileConfiguration.MulticastAnnounce.PollingInterval)
+                .Where(s => s.VolatileConfiguration.MulticastAnnounce.IsEnabled)
                 .Where(_ => NetworkInterface.GetIsNetworkAvailable())
                 .SelectManyFirst(MulticastAnnouncer.Create);
 
             ptpScanStream = sessions
-                .Where(s => !s.VolatileConfiguration.PtpAnnounce.PtpAddresses.IsEmpty)
                 .RepeatPeriodically(s => s.VolatileConfiguration.PtpAnnounce.PollingInterval)
+                .Where(s => !s.VolatileConfiguration.PtpAnnounce.PtpAddresses.IsEmpty)
                 .Where(_ => NetworkInterface.GetIsNetworkAvailable())
                 .SelectManyFirst(PtpScanner.Create);
 
             netScanStream = sessions
-                .Where(s => s.VolatileConfiguration.NetworkScan.IsEnabled)
                 .RepeatPeriodically(s => s.VolatileConfiguration.NetworkScan.PollingInterval)
+                .Where(s => s.VolatileConfiguration.NetworkScan.IsEnabled)
                 .Where(_ => NetworkInterface.GetIsNetworkAvailable())
                 .SelectManyFirst(LocalNetworkScanner.Create);
 

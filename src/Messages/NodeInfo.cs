@@ -151,8 +151,8 @@ namespace Solribex.Discovery.UdpIPv4.Messages {
                 ? origin : Origin;
 
             // Setting ConsecutiveSuccessfulProbes from the getter turns any failure streak into a
-            // fresh success count. With a threshold of 3, Probing goes 1 to 2 to 3 and becomes
-            // Stable on the probe that finds 3 already reached, storing 4.
+            // fresh success count. With a threshold of 3, Probing goes 1 to 2 and becomes Stable
+            // on the third probe, storing 3.
             return Availability switch {
                 NodeAvailability.Offline when numberOfProbesUntilStable == 1 => this with {
                     Origin = announceOrigin,
@@ -173,7 +173,7 @@ namespace Solribex.Discovery.UdpIPv4.Messages {
                 },
 
                 NodeAvailability.Probing =>
-                    ConsecutiveSuccessfulProbes < numberOfProbesUntilStable
+                    ConsecutiveSuccessfulProbes + 1 < numberOfProbesUntilStable
                         ? this with {
                             Origin = announceOrigin,
                             Timestamp = now,
@@ -197,7 +197,7 @@ namespace Solribex.Discovery.UdpIPv4.Messages {
                 },
 
                 NodeAvailability.Unstable =>
-                    ConsecutiveSuccessfulProbes < numberOfProbesUntilStable
+                    ConsecutiveSuccessfulProbes + 1 < numberOfProbesUntilStable
                         ? this with {
                             Origin = announceOrigin,
                             Timestamp = now,
@@ -227,15 +227,15 @@ namespace Solribex.Discovery.UdpIPv4.Messages {
         /// <returns>A new object with updated state.</returns>
         internal NodeInfo UpdateMissing(DateTimeOffset now, int numberOfProbesUntilOffline) {
             // A Stable node turns Unstable on its first miss. Probing and Unstable nodes turn
-            // Offline only on the miss that finds the failure count already at the threshold, so a
-            // threshold of 2 goes Offline on the third miss. Offline nodes keep counting misses.
+            // Offline on the miss that brings the failure count to the threshold, so a threshold
+            // of 2 goes Offline on the second miss. Offline nodes keep counting misses.
             return Availability switch {
                 NodeAvailability.Offline => this with {
                     Timestamp = now,
                     ConsecutiveFailedProbes = ConsecutiveFailedProbes + 1
                 },
 
-                NodeAvailability.Probing => ConsecutiveFailedProbes < numberOfProbesUntilOffline
+                NodeAvailability.Probing => ConsecutiveFailedProbes + 1 < numberOfProbesUntilOffline
                     ? this with {
                         Timestamp = now,
                         ConsecutiveFailedProbes = ConsecutiveFailedProbes + 1
@@ -254,7 +254,7 @@ namespace Solribex.Discovery.UdpIPv4.Messages {
                     ConsecutiveFailedProbes = 1
                 },
 
-                NodeAvailability.Unstable => ConsecutiveFailedProbes < numberOfProbesUntilOffline
+                NodeAvailability.Unstable => ConsecutiveFailedProbes + 1 < numberOfProbesUntilOffline
                     ? this with {
                         Timestamp = now,
                         ConsecutiveFailedProbes = ConsecutiveFailedProbes + 1
