@@ -24,7 +24,7 @@ namespace Solribex.Discovery.UdpIPv4.Configuration {
     /// reduce the amount of bytes transmitted as most serializers don't require any
     /// type information.
     /// </param>
-    public sealed record ConstantMetadataConfiguration(Serializer Serializer, int BufferSize = 1500,
+    public sealed record ConstantMetadataConfiguration(Serializer Serializer, int BufferSize = Defaults.BufferSize,
                                                        Type MetadataType = null) {
 
         /// <summary>

@@ -21,8 +21,8 @@ namespace Solribex.Discovery.UdpIPv4.Configuration {
     /// </param>
     public sealed record ConstantMulticastConfiguration(
         IPAddress GroupAddress = null,
-        ushort Port = 16320,
-        int HopLimit = 1) {
+        ushort Port = Defaults.MulticastPort,
+        int HopLimit = Defaults.MulticastHopLimit) {
 
         /// <summary>
         /// Must be a valid multicast address with a wide or global scope to allow the

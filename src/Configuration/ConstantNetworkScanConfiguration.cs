@@ -15,8 +15,8 @@ namespace Solribex.Discovery.UdpIPv4.Configuration {
     /// be configured without a network restart.
     /// </param>
     public sealed record ConstantNetworkScanConfiguration(
-        ushort Port = 16322,
-        int MaximumNodesPerNetwork = 256) {
+        ushort Port = Defaults.ScanPort,
+        int MaximumNodesPerNetwork = Defaults.MaximumNodesPerNetworkScan) {
 
         /// <summary>
         /// The UDP port for sending and receiving messages.

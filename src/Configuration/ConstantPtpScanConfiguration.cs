@@ -8,7 +8,7 @@ namespace Solribex.Discovery.UdpIPv4.Configuration {
     /// The UDP port for sending and receiving messages.
     /// </param>
     public sealed record ConstantPtpScanConfiguration(
-        ushort Port = 16321) {
+        ushort Port = Defaults.PtpPort) {
 
         /// <summary>
         /// The UDP port for sending and receiving messages.
