@@ -60,10 +60,10 @@ namespace Solribex.Discovery.UdpIPv4.Server
             return currentInfo.UpdateSuccessful(data.Origin, data.Metadata, data.NumberOfProbesUntilStable);
         }
 
-        internal static object? GetPacketMetadata(ReceivedPacketSession rps)
+        internal static object? GetPacketMetadata(ReceivedPacketSession packetSession)
         {
-            return rps.ConstantConfiguration.Metadata.Serializer.DeserializeFromArraySegment(
-                rps.Segment, rps.ConstantConfiguration.Metadata.MetadataType);
+            return packetSession.ConstantConfiguration.Metadata.Serializer.DeserializeFromArraySegment(
+                packetSession.Segment, packetSession.ConstantConfiguration.Metadata.MetadataType);
         }
 
 

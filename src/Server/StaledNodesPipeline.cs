@@ -19,18 +19,18 @@ namespace Solribex.Discovery.UdpIPv4.Server
         }
 
         private static IDisposable UpdateAvailability(IObserver<NodeInfo> observer,
-            AnnounceOrigin origin, ReceiverSession recyclingSession)
+            AnnounceOrigin origin, ReceiverSession session)
         {
             var now = DateTimeOffset.Now;
 
-            var nodeTracking = recyclingSession.NodeTracking;
-            var numberOfProbesUntilOffline = recyclingSession.ConstantConfiguration.NumberOfProbesUntilOffline;
+            var nodeTracking = session.NodeTracking;
+            var numberOfProbesUntilOffline = session.ConstantConfiguration.NumberOfProbesUntilOffline;
 
             var pollInterval = origin switch
             {
-                AnnounceOrigin.Multicast => recyclingSession.VolatileConfiguration.MulticastAnnounce.PollingInterval,
-                AnnounceOrigin.PointToPoint => recyclingSession.VolatileConfiguration.PtpAnnounce.PollingInterval,
-                AnnounceOrigin.NetworkScan => recyclingSession.VolatileConfiguration.NetworkScan.PollingInterval,
+                AnnounceOrigin.Multicast => session.VolatileConfiguration.MulticastAnnounce.PollingInterval,
+                AnnounceOrigin.PointToPoint => session.VolatileConfiguration.PtpAnnounce.PollingInterval,
+                AnnounceOrigin.NetworkScan => session.VolatileConfiguration.NetworkScan.PollingInterval,
 
                 var value => Throws.IncompleteMatches<TimeSpan>(value)
             };

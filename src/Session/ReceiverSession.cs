@@ -26,7 +26,7 @@ namespace Solribex.Discovery.UdpIPv4.Session
 
         public IPAddress[] LocalAddresses => localAddressesCache.GetOrSetTarget(GetLocalAddresses);
 
-        public static ReceiverSession Create(FullSession preparedSession) => new ReceiverSession(preparedSession);
+        public static ReceiverSession Create(FullSession fullSession) => new ReceiverSession(fullSession);
 
         /// <summary>
         /// Used to drop our own datagrams, so the machine never tracks itself as a peer.
