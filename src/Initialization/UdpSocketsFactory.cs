@@ -71,8 +71,8 @@ namespace Solribex.Discovery.UdpIPv4.Initialization {
             }
 
             // The state tuple is captured so the disposal delegate needs no closure over locals.
-            IDisposable disposable = Disposable.Create((multicastSocket, ptpSocket, networkScanSocket,
-                                                        config.Multicast.GroupAddress), s => {
+            return Disposable.Create((multicastSocket, ptpSocket, networkScanSocket,
+                                      config.Multicast.GroupAddress), s => {
                 try {
                     // Leaving the group can throw, for example when the join never happened; the
                     // finally block still closes all three sockets.
@@ -85,8 +85,6 @@ namespace Solribex.Discovery.UdpIPv4.Initialization {
                     s.networkScanSocket.Dispose();
                 }
             });
-
-            return disposable;
         }
     }
 }

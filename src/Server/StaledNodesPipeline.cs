@@ -37,8 +37,7 @@ namespace Solribex.Discovery.UdpIPv4.Server
 
             // A node is stale after missing two polling intervals. For example, a 5 s interval
             // means no packet for more than 10 s.
-            var delta = pollInterval + pollInterval;
-            var staledAfter = now - delta;
+            var staledAfter = now - (pollInterval + pollInterval);
             
             foreach (var (address, state) in nodeTracking)
             {
